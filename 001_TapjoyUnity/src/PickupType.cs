@@ -1,0 +1,8 @@
+public enum PickupType
+{
+    /// <summary>
+    /// Coin is the first member and so the default value.
+    /// </summary>
+    Coin,
+    Bomb,
+}
