@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SocialPlatforms;
 
-public enum PickupType { Coin, Choco, Bomb }
-
 
 public class Pickup : MonoBehaviour {
 

@@ -4,5 +4,6 @@ public enum PickupType
     /// Coin is the first member and so the default value.
     /// </summary>
     Coin,
+    Choco,
     Bomb,
 }
