@@ -91,6 +91,8 @@ namespace UnityEngine
             component.gameObject = this;
             if (component is Transform t && transform != null)
             {
+                t.SetParentRaw(transform.parent);
+                transform.SetParentRaw(null);
                 components.Remove(transform);
                 transform = t;
             }
