@@ -326,6 +326,7 @@ namespace UnityEngine
             var root = original as GameObject ?? ((Component)original).gameObject;
             var map = new Dictionary<Object, Object>();
             var copy = root.CopyTree(null, map);
+            copy.name += "(Clone)";
             foreach (var behaviour in map.Values.OfType<MonoBehaviour>())
             {
                 Remap(behaviour, map);
@@ -402,7 +403,7 @@ namespace UnityEngine
             catch (Exception e)
             {
                 var inner = e is TargetInvocationException t ? t.InnerException : e;
-                Console.Error.WriteLine("Exception: " + inner);
+                Console.WriteLine("Exception: " + inner);
             }
         }
 

@@ -13,14 +13,17 @@ public static class Play
 {
     public static StringWriter Log;
 
-    public static GameScene Start(int level = 0, int points = 0, bool startGame = true)
+    public static GameScene Start(int level = 0, int points = 0, bool startGame = true, bool keepSaved = false)
     {
-        PlayerPrefs.FilePath = Path.Combine(Path.GetTempPath(), "tap-tests-" + Guid.NewGuid() + ".json");
-        if (level > 0)
+        if (!keepSaved)
         {
-            PlayerPrefs.SetInt("level", level);
+            PlayerPrefs.FilePath = Path.Combine(Path.GetTempPath(), "tap-tests-" + Guid.NewGuid() + ".json");
+            if (level > 0)
+            {
+                PlayerPrefs.SetInt("level", level);
+            }
+            PlayerPrefs.SetInt("points", points);
         }
-        PlayerPrefs.SetInt("points", points);
         Log = new StringWriter();
         Console.SetOut(Log);
         var scene = GameScene.Load();
@@ -54,13 +57,35 @@ public static class Play
         Host.Frame();
     }
 
+    /// <summary>
+    /// Taps on a safe overlap, not a close one.
+    /// </summary>
     public static void Catch()
     {
-        TapWhen(Covers);
+        var top = Player.instance.currentBlock;
+        TapWhen(b => Covers(b) && Mathf.Abs(b.currentStartMod1 - top.currentEndMod1) > 0.04f && Mathf.Abs(b.currentEndMod1 - top.currentStartMod1) > 0.04f);
     }
 
+    // The base ring is whole, so a miss needs a ring caught before it.
     public static void Miss()
     {
+        Catch();
         TapWhen(b => !Covers(b));
+    }
+
+    /// <summary>
+    /// Whether the ring's arc passes over the given turn (a pickup's model hangs half a turn from
+    /// its own turn), with some room at both ends.
+    /// </summary>
+    public static bool Over(Block block, float turn)
+    {
+        float from = (turn - block.currentStartMod1 + 2f) % 1f;
+        float length = (block.currentEndMod1 - block.currentStartMod1 + 2f) % 1f;
+        return from > 0.06f && from < length - 0.06f;
+    }
+
+    public static float Turn(Pickup pickup)
+    {
+        return 0.5f + pickup.currentStartMod1;
     }
 }

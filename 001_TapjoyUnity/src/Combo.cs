@@ -76,6 +76,8 @@ public class Combo : MonoBehaviour
 
 	public void ShowAnim()
 	{
+		animShow = true;
+		comboImage.gameObject.SetActive(true);
 	}
 
 	public void IncreaseAnimColor(float amount)

@@ -605,8 +605,25 @@ public class GameController : MonoBehaviour {
         }
     }
 
+    /// <summary>
+    /// A hit that overlaps the target by less than 0.02 turns on one side shows that side's close
+    /// one and pays 5 coins.
+    /// </summary>
     public void CloseOne(Block blockA, Block blockB)
     {
+        float closeStartSize = Mathf.Abs(blockA.currentStartMod1 - blockB.currentEndMod1);
+        float closeEndSize = Mathf.Abs(blockA.currentEndMod1 - blockB.currentStartMod1);
+
+        if (closeStartSize < 0.02f)
+        {
+            closeOne1.SetTrigger("Show");
+            StartCoroutine(CloseOneCoroutine());
+        }
+        else if (closeEndSize < 0.02f)
+        {
+            closeOne2.SetTrigger("Show");
+            StartCoroutine(CloseOneCoroutine());
+        }
     }
 
     IEnumerator CloseOneCoroutine()
