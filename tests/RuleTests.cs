@@ -61,3 +61,85 @@ public class RuleTests
         return Enumerable.Range(0, t.Length / 3).Count(i => t[3 * i] == 0 && t[3 * i + 1] == 0 && t[3 * i + 2] == 0) / 8;
     }
 }
+
+public class GameRuleTests
+{
+    [Fact]
+    public void ColoursCycleThroughThePresetByLevel()
+    {
+        var scene = Play.Start(level: 5, startGame: false);
+        var preset = scene.game.objectsColorPreset;
+        Assert.Equal(preset.goodColor[1], scene.game.GetColor(ObjectColor.Good));
+        Assert.Equal(preset.badColor[1], scene.game.GetColor(ObjectColor.Bad));
+        Assert.Equal(preset.neutralColor[1], scene.game.GetColor(ObjectColor.Neutral));
+        Host.Run(4);
+        Assert.True(Camera.main.backgroundColor == BackgroundAnimator.instance.levelColors[1]);
+    }
+
+    [Fact]
+    public void ComboCoinsGrowInTiersByLength()
+    {
+        Play.Start(startGame: false);
+        int paid = 0;
+        foreach (var (length, reward) in new[] { (4, 1), (6, 2), (9, 3), (14, 4), (15, 5) })
+        {
+            Combo.instance.comboValue = length;
+            Combo.instance.StartCoroutine(Combo.instance.Hide(true));
+            Host.Run(0.6f);
+            paid += reward;
+            Assert.Equal("Coins: " + paid, GameController.instance.pointsText.text);
+        }
+    }
+
+    // The ring's arc stays clear of the turn by a margin.
+    private static bool Clear(Block block, float turn)
+    {
+        float from = (turn - block.currentStartMod1 + 2f) % 1f;
+        float length = (block.currentEndMod1 - block.currentStartMod1 + 2f) % 1f;
+        return from > length + 0.06f && from < 0.94f;
+    }
+
+    [Fact]
+    public void ABombFallsAwayAfterItsDurabilityInCatches()
+    {
+        var game = Play.Start().game;
+        Play.Catch();
+        var bomb = game.pickups.Single(p => p.type == PickupType.Bomb);
+        for (int i = 0; i < 4; i++)
+        {
+            Play.TapWhen(b => Play.Covers(b) && Clear(b, Play.Turn(bomb)));
+            Host.Run(1);
+        }
+        Assert.Equal(1, bomb.durablity);
+        Assert.True(bomb.pickupEnabled);
+        Play.TapWhen(b => Play.Covers(b) && Clear(b, Play.Turn(bomb)));
+        Host.Run(1);
+        Assert.False(bomb.pickupEnabled);
+        Assert.True(bomb.model.position.y < -20f);
+        Host.Run(1);
+        Assert.DoesNotContain(bomb, game.pickups);
+        Host.Run(3);
+        Assert.True(bomb == null);
+    }
+
+    [Fact]
+    public void AContinueAfterABombLossRetriesTheRingThatHitIt()
+    {
+        var scene = Play.Start();
+        var game = scene.game;
+        Play.Catch();
+        var hitRing = Player.instance.currentBlock;
+        var current = game.currentBlock;
+        var queue = game.nextBlocks.ToList();
+        game.GameOver(true);
+        Host.Run(1.1f);
+        Assert.True(scene.looserScreen.activeSelf);
+        Assert.Equal(2, Player.instance.blocks.Count);
+        Assert.Equal(game.GetColor(ObjectColor.Neutral), current.color);
+        scene.Press("ContinueForAd");
+        Host.Frame();
+        Assert.Same(hitRing, game.currentBlock);
+        Assert.Equal(new[] { current }.Concat(queue), game.nextBlocks);
+        Assert.Single(Player.instance.blocks);
+    }
+}
