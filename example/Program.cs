@@ -5,6 +5,7 @@
 //   dotnet run --project example -- save              a short run of the cloud-save helper
 using System;
 using System.Globalization;
+using System.Linq;
 using UnityEngine;
 
 public static class Program
@@ -63,7 +64,7 @@ public static class Program
 
     private static void Print(GameScene game)
     {
-        Console.WriteLine(game != null ? game.Show() : "[Show wideo]" + (Host.Find("Cube") != null ? " | a cube" : ""));
+        Console.WriteLine(game != null ? game.Show() : "[Show wideo]" + (Host.Objects.Any(o => o.name == "Cube") ? " | a cube" : ""));
         Console.WriteLine();
     }
 

@@ -203,7 +203,7 @@ public class GameScene
         var level = LevelExecutor.instance;
         var lines = new List<string>
         {
-            $"{level.levelText.text} | {level.currentLevelText.text} -> {level.nextLevelText.text} | {game.pointsText.text} | {game.soundText.text} | progress {game.levelProgressIndicator.localScale.x:0.00} | {string.Join(" ", Host.Labels)}",
+            $"{level.levelText.text} | {level.currentLevelText.text} -> {level.nextLevelText.text} | {game.pointsText.text} | {game.soundText.text} | progress {game.levelProgressIndicator.localScale.x:0.00} | camera x {game.camera.transform.position.x:0.0} | {string.Join(" ", Host.Labels)}",
             $"combo {Combo.instance.comboValueText.text} | " + string.Join(", ", animators.Where(a => a.triggers.Count > 0).Select(a => a.gameObject.name + ": " + string.Join(" ", a.triggers))),
             $"current {Arc(game.currentBlock)} speed {game.currentBlock?.rotationSpeed:0.00} | top {Arc(Player.instance.currentBlock)} | tower {Player.instance.blocks.Count}",
         };
@@ -218,6 +218,10 @@ public class GameScene
         if (victoryScreen.activeSelf)
         {
             lines.Add("VICTORY SCREEN: " + victoryScreen.GetComponent<TextMeshProUGUI>().text);
+        }
+        foreach (var strip in Host.Objects.Select(o => o.GetComponent<Block>()).Where(b => b != null && b.transform.localScale.x > 1))
+        {
+            lines.Add($"miss strip over {strip.end:0.000} turns, {strip.myMeshRenderer.material.color}");
         }
         foreach (var pickup in game.pickups.Where(p => p != null))
         {

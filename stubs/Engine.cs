@@ -559,9 +559,9 @@ namespace UnityEngine
             get { return GUILayout.labels; }
         }
 
-        public static GameObject Find(string name)
+        public static IReadOnlyList<GameObject> Objects
         {
-            return Engine.objects.FirstOrDefault(o => o.name == name);
+            get { return Engine.objects; }
         }
     }
 }

@@ -47,7 +47,7 @@ public class GameJobTests
         Assert.Same(next, scene.game.currentBlock);
         Assert.True(scene.game.levelProgressIndicator.localScale.x > 0);
         Assert.Equal(1, Combo.instance.comboValue);
-        Assert.NotNull(Host.Find("BlockSound(Clone)"));
+        Assert.Contains(Host.Objects, o => o.name == "BlockSound(Clone)");
         Host.Run(2);
         Assert.InRange(ring.transform.position.x, -0.1f, 0.1f);
     }
@@ -58,6 +58,8 @@ public class GameJobTests
         var scene = Play.Start();
         Play.Miss();
         Assert.Equal(3, Player.instance.blocks.Count);
+        var strip = Host.Objects.Select(o => o.GetComponent<Block>()).Single(b => b != null && b.transform.localScale.x == 10);
+        Assert.Equal(1f, strip.myMeshRenderer.material.color.r);
         Assert.False(scene.looserScreen.activeSelf);
         Host.Run(1.1f);
         Assert.True(scene.looserScreen.activeSelf);

@@ -35,12 +35,16 @@ public static class Play
         return scene;
     }
 
+    public static bool Overlaps(Block block)
+    {
+        var top = Player.instance.currentBlock;
+        return GameController.instance.DoesLinesOverlap(block.currentStartMod1, block.currentEndMod1, top.currentStartMod1, top.currentEndMod1);
+    }
+
     public static bool Covers(Block block)
     {
-        var game = GameController.instance;
         var top = Player.instance.currentBlock;
-        bool overlap = game.DoesLinesOverlap(block.currentStartMod1, block.currentEndMod1, top.currentStartMod1, top.currentEndMod1);
-        return overlap && !(block.badEnabled && game.DoesLinesOverlap(block.currentBadStartMod1, block.currentBadEndMod1, top.currentStartMod1, top.currentEndMod1));
+        return Overlaps(block) && !(block.badEnabled && GameController.instance.DoesLinesOverlap(block.currentBadStartMod1, block.currentBadEndMod1, top.currentStartMod1, top.currentEndMod1));
     }
 
     /// <summary>
@@ -70,7 +74,7 @@ public static class Play
     public static void Miss()
     {
         Catch();
-        TapWhen(b => !Covers(b));
+        TapWhen(b => !Overlaps(b));
     }
 
     /// <summary>
