@@ -216,8 +216,9 @@ public static class AndroidSave
 			}
 			else
 			{
-				// An empty payload means no cloud save exists yet. With an empty onLineDict,
-				// HendleLogIn uploads the local data.
+				// An empty payload means no cloud save exists yet. onLineDict is emptied of an
+				// earlier account's data, so HendleLogIn uploads the local data.
+				onLineDict.Clear ();
 				HendleLogIn ();
 			}
 		}
