@@ -83,9 +83,21 @@ public static class Play
     /// </summary>
     public static bool Over(Block block, float turn)
     {
-        float from = (turn - block.currentStartMod1 + 2f) % 1f;
-        float length = (block.currentEndMod1 - block.currentStartMod1 + 2f) % 1f;
+        var (from, length) = Place(block, turn);
         return from > 0.06f && from < length - 0.06f;
+    }
+
+    // The ring's arc stays clear of the turn by the same room.
+    public static bool Clear(Block block, float turn)
+    {
+        var (from, length) = Place(block, turn);
+        return from > length + 0.06f && from < 0.94f;
+    }
+
+    // How far past the ring's start the turn lies, and the ring's length, both in turns.
+    private static (float from, float length) Place(Block block, float turn)
+    {
+        return ((turn - block.currentStartMod1 + 2f) % 1f, (block.currentEndMod1 - block.currentStartMod1 + 2f) % 1f);
     }
 
     public static float Turn(Pickup pickup)

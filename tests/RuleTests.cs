@@ -91,14 +91,6 @@ public class GameRuleTests
         }
     }
 
-    // The ring's arc stays clear of the turn by a margin.
-    private static bool Clear(Block block, float turn)
-    {
-        float from = (turn - block.currentStartMod1 + 2f) % 1f;
-        float length = (block.currentEndMod1 - block.currentStartMod1 + 2f) % 1f;
-        return from > length + 0.06f && from < 0.94f;
-    }
-
     [Fact]
     public void ABombFallsAwayAfterItsDurabilityInCatches()
     {
@@ -107,12 +99,12 @@ public class GameRuleTests
         var bomb = game.pickups.Single(p => p.type == PickupType.Bomb);
         for (int i = 0; i < 4; i++)
         {
-            Play.TapWhen(b => Play.Covers(b) && Clear(b, Play.Turn(bomb)));
+            Play.TapWhen(b => Play.Covers(b) && Play.Clear(b, Play.Turn(bomb)));
             Host.Run(1);
         }
         Assert.Equal(1, bomb.durablity);
         Assert.True(bomb.pickupEnabled);
-        Play.TapWhen(b => Play.Covers(b) && Clear(b, Play.Turn(bomb)));
+        Play.TapWhen(b => Play.Covers(b) && Play.Clear(b, Play.Turn(bomb)));
         Host.Run(1);
         Assert.False(bomb.pickupEnabled);
         Assert.True(bomb.model.position.y < -20f);
