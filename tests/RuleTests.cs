@@ -117,21 +117,30 @@ public class GameRuleTests
     [Fact]
     public void AContinueAfterABombLossRetriesTheRingThatHitIt()
     {
-        var scene = Play.Start();
-        var game = scene.game;
-        Play.Catch();
-        var hitRing = Player.instance.currentBlock;
-        var current = game.currentBlock;
-        var queue = game.nextBlocks.ToList();
-        game.GameOver(true);
-        Host.Run(1.1f);
-        Assert.True(scene.looserScreen.activeSelf);
-        Assert.Equal(2, Player.instance.blocks.Count);
-        Assert.Equal(game.GetColor(ObjectColor.Neutral), current.color);
-        scene.Press("ContinueForAd");
-        Host.Frame();
-        Assert.Same(hitRing, game.currentBlock);
-        Assert.Equal(new[] { current }.Concat(queue), game.nextBlocks);
-        Assert.Single(Player.instance.blocks);
+        // Three rings queued on level 1; on level 3 (level 200) only the finish ring is left queued.
+        foreach (var (level, queued) in new[] { (1, 3), (3, 1) })
+        {
+            var scene = Play.Start(level: level);
+            var game = scene.game;
+            do
+            {
+                Play.Catch();
+            }
+            while (game.nextBlocks.Count > queued);
+            var hitRing = Player.instance.currentBlock;
+            var current = game.currentBlock;
+            var queue = game.nextBlocks.ToList();
+            var tower = Player.instance.blocks.Count;
+            game.GameOver(true);
+            Host.Run(1.1f);
+            Assert.True(scene.looserScreen.activeSelf);
+            Assert.Equal(tower, Player.instance.blocks.Count);
+            Assert.Equal(game.GetColor(ObjectColor.Neutral), current.color);
+            scene.Press("ContinueForAd");
+            Host.Frame();
+            Assert.Same(hitRing, game.currentBlock);
+            Assert.Equal(new[] { current }.Concat(queue), game.nextBlocks);
+            Assert.Equal(tower - 1, Player.instance.blocks.Count);
+        }
     }
 }

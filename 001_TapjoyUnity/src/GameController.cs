@@ -450,7 +450,7 @@ public class GameController : MonoBehaviour {
         // duplicated first to grow the list.
         if (lostByBomb)
         {
-            if (nextBlocks.Count > 1)
+            if (nextBlocks.Count > 0)
             {
                 nextBlocks.Add(nextBlocks[nextBlocks.Count - 1]);
                 for (int i = nextBlocks.Count - 3; i >= 0; i--)
