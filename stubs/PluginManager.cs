@@ -93,9 +93,15 @@ public static class PluginManager
         return false;
     }
 
+    // Saves are kept per signed-in player and save name.
+    private static string Key(string saveName)
+    {
+        return player + "/" + saveName;
+    }
+
     public static byte[] CloudData(string saveName)
     {
-        return cloud.TryGetValue(player + "/" + saveName, out var data) ? data : null;
+        return cloud.TryGetValue(Key(saveName), out var data) ? data : null;
     }
 
     public static void LoadGameData(string saveName)
@@ -123,7 +129,7 @@ public static class PluginManager
             }
             else
             {
-                cloud[player + "/" + saveName] = data;
+                cloud[Key(saveName)] = data;
                 Raise(SaveCloudSuccessEvent);
             }
         });
@@ -131,7 +137,7 @@ public static class PluginManager
 
     public static void DeleteGame(string saveName)
     {
-        cloud.Remove(player + "/" + saveName);
+        cloud.Remove(Key(saveName));
     }
 }
 
