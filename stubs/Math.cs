@@ -175,6 +175,7 @@ namespace UnityEngine
         public static float Cos(float f) { return MathF.Cos(f); }
         public static float Sin(float f) { return MathF.Sin(f); }
         public static float Max(float a, float b) { return MathF.Max(a, b); }
+        public static float Min(float a, float b) { return MathF.Min(a, b); }
         public static float Clamp(float value, float min, float max) { return value < min ? min : value > max ? max : value; }
     }
 

@@ -62,12 +62,17 @@ public static class Play
     }
 
     /// <summary>
-    /// Taps on a safe overlap, not a close one.
+    /// Taps on a safe overlap, not a close one (edges under 0.04 turns apart either way round).
     /// </summary>
     public static void Catch()
     {
         var top = Player.instance.currentBlock;
-        TapWhen(b => Covers(b) && Mathf.Abs(b.currentStartMod1 - top.currentEndMod1) > 0.04f && Mathf.Abs(b.currentEndMod1 - top.currentStartMod1) > 0.04f);
+        TapWhen(b => Covers(b) && Apart(b.currentStartMod1, top.currentEndMod1) && Apart(b.currentEndMod1, top.currentStartMod1));
+    }
+
+    private static bool Apart(float a, float b)
+    {
+        return Mathf.Abs(a - b) is > 0.04f and < 0.96f;
     }
 
     // The base ring is whole, so a miss needs a ring caught before it.

@@ -117,8 +117,9 @@ public class GameRuleTests
     [Fact]
     public void AContinueAfterABombLossRetriesTheRingThatHitIt()
     {
-        // Three rings queued on level 1; on level 3 (level 200) only the finish ring is left queued.
-        foreach (var (level, queued) in new[] { (1, 3), (3, 1) })
+        // Three rings queued on level 1; on level 3 (level 200) only the finish ring is left queued,
+        // then none, with the finish ring current.
+        foreach (var (level, queued) in new[] { (1, 3), (3, 1), (3, 0) })
         {
             var scene = Play.Start(level: level);
             var game = scene.game;
@@ -135,7 +136,8 @@ public class GameRuleTests
             Host.Run(1.1f);
             Assert.True(scene.looserScreen.activeSelf);
             Assert.Equal(tower, Player.instance.blocks.Count);
-            Assert.Equal(game.GetColor(ObjectColor.Neutral), current.color);
+            // The finish ring keeps its own white.
+            Assert.Equal(current.finishBlock ? Color.white : game.GetColor(ObjectColor.Neutral), current.color);
             scene.Press("ContinueForAd");
             Host.Frame();
             Assert.Same(hitRing, game.currentBlock);

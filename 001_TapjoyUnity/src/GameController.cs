@@ -447,7 +447,7 @@ public class GameController : MonoBehaviour {
 
         // After a bomb loss the block being approached was never caught, so it is pushed back to
         // the front of the queue and every queued block shifts one slot back, the last one
-        // duplicated first to grow the list.
+        // duplicated first to grow the list; an empty queue is simply given the block.
         if (lostByBomb)
         {
             if (nextBlocks.Count > 0)
@@ -457,6 +457,10 @@ public class GameController : MonoBehaviour {
                 {
                     nextBlocks[i + 1] = nextBlocks[i];
                 }
+            }
+            else
+            {
+                nextBlocks.Add(currentBlock);
             }
             nextBlocks[0] = currentBlock;
             for (int i = 0; i < nextBlocks.Count; i++)
@@ -613,6 +617,9 @@ public class GameController : MonoBehaviour {
     {
         float closeStartSize = Mathf.Abs(blockA.currentStartMod1 - blockB.currentEndMod1);
         float closeEndSize = Mathf.Abs(blockA.currentEndMod1 - blockB.currentStartMod1);
+        // Measured the short way round, as DisplayBlockMiss does.
+        closeStartSize = Mathf.Min(closeStartSize, 1f - closeStartSize);
+        closeEndSize = Mathf.Min(closeEndSize, 1f - closeEndSize);
 
         if (closeStartSize < 0.02f)
         {
@@ -673,6 +680,9 @@ public class GameController : MonoBehaviour {
         // smaller gap that was missed.
         float missRightSize = Mathf.Abs(blockA.currentStartMod1 - blockB.currentEndMod1);
         float missLeftSize = Mathf.Abs(blockA.currentEndMod1 - blockB.currentStartMod1);
+        // Measured the short way round, so a gap across 0 is not taken as nearly a whole turn.
+        missRightSize = Mathf.Min(missRightSize, 1f - missRightSize);
+        missLeftSize = Mathf.Min(missLeftSize, 1f - missLeftSize);
 
         if (missRightSize > missLeftSize)
         {
