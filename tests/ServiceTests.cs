@@ -133,10 +133,14 @@ public class CloudSaveTests : IClassFixture<StoredSave>
         Assert.Contains("Toast: Successful download data from Cloud", log.ToString());
         Assert.Equal(3, AndroidSave.GetInt("coins", 0));
         AndroidSave.SetInt("coins", 4);
+        AndroidSave.SetInt("gone", 1);
+        AndroidSave.RemoveKey("gone");
         AndroidSave.Synchronize();
         Host.Frame();
         Assert.Contains("\"coins\":4", CloudJson());
         Assert.Contains("\"lastSave\"", CloudJson());
+        Assert.Equal(-1, AndroidSave.GetInt("gone", -1));
+        Assert.DoesNotContain("gone", CloudJson());
 
         PluginManager.SignOut();
         Assert.Equal(0, AndroidSave.GetInt("coins", 0));
@@ -167,6 +171,15 @@ public class CloudSaveTests : IClassFixture<StoredSave>
         Reload();
         Assert.Equal(9, AndroidSave.GetInt("coins", 0));
         Assert.Contains("Toast: Download Data Corrupted", log.ToString());
+
+        // A save that is not a dictionary fails the download and leaves the next one free to run.
+        Cloud("[2]");
+        Reload();
+        Assert.Contains("Toast: Download from Cloud fail", log.ToString());
+        Assert.Equal(9, AndroidSave.GetInt("coins", 0));
+        Cloud("{\"coins\":8,\"lastSave\":\"" + DateTime.Now.AddDays(2) + "\"}");
+        Reload();
+        Assert.Equal(8, AndroidSave.GetInt("coins", 0));
 
         PluginManager.SignIn("dan");
         Cloud("{\"coins\":6}");

@@ -212,6 +212,7 @@ public static class AndroidSave
 				catch (Exception e)
 				{
 					Debug.LogError ("##CLOUD: LoadFromCloudEndSuccess Process data error! " + e.Message);
+					HandleLoadCloudSaveFail ();
 				}
 			}
 			else
@@ -225,6 +226,7 @@ public static class AndroidSave
 		else 
 		{
 			Debug.LogError("Error when download data from Cloud!!!");
+			HandleLoadCloudSaveFail ();
 		}
 	}
 	/// <summary>
@@ -233,7 +235,7 @@ public static class AndroidSave
 	/// <param name="t">T.</param>
 	private static void handleLoadCloud (byte[] t)
 	{
-		onLineDict = Json.Deserialize (SomeUtils.GetString (t)) as Dictionary<string, object>;
+		onLineDict = Json.Deserialize (SomeUtils.GetString (t)) as Dictionary<string, object> ?? throw new FormatException ("The cloud save is not a dictionary");
 		if(PMLogger.DEBUG)
 		{
 			Debug.Log("#AS Download "+onLineDict.Count+"Items");
@@ -271,7 +273,7 @@ public static class AndroidSave
 				}
 				catch(Exception e)
 				{
-					isCloudSaveWorking = false;
+					HandleSaveCloudSaveFail ();
 					Debug.LogError ("##CLOUD: CloudSave error! " + e.Message);
 				}
 			}
@@ -388,6 +390,10 @@ public static class AndroidSave
 			{
 				onLineDict.Remove(key);
 			}
+		}
+		else if(onLineDict.ContainsKey(key))
+		{
+			onLineDict.Remove(key);
 		}
 	}
 
@@ -507,7 +513,8 @@ public static class AndroidSave
 					offLineDict = onLineDict.ToDictionary (entry => entry.Key, 
 							entry => entry.Value);	
 					lastSave = System.DateTime.Now;
-					offLineDict["lastSave"] = lastSave.ToString();
+					// The queued upload sends onLineDict, so it carries the same stamp.
+					onLineDict["lastSave"] = offLineDict["lastSave"] = lastSave.ToString();
 					// The guard subscribes only once, however many saves arrive during one upload.
 					if (!isNextSyncInQueue)
 					{
