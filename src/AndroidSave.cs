@@ -26,7 +26,7 @@ public static class AndroidSave
 	{
 		// PrefsLoad must run first because lastSave is read from the loaded local data. A missing
 		// or unparsable stamp becomes tick 0, so any dated cloud save wins the comparison in
-		// HendleLogIn.
+		// HandleLogIn.
 		PrefsLoad();
 		accName = PlayerPrefs.GetString("accName", string.Empty);
 		if (!(DateTime.TryParse(offLineDict.ContainsKey("lastSave")?offLineDict["lastSave"].ToString():string.Empty, out lastSave)))
@@ -51,7 +51,7 @@ public static class AndroidSave
 	/// branch leaves two equal but separate copies, so later writes to onLineDict don't reach
 	/// offLineDict until Synchronize mirrors them.
 	/// </summary>
-	private static void HendleLogIn()
+	private static void HandleLogIn()
 	{	                
 		//saved data
 		if (accName == string.Empty)
@@ -125,13 +125,13 @@ public static class AndroidSave
 		isLoadingFromCloud = false;
 		// From here on, Set and Get use onLineDict.
 		offLineMode = false;
-		LoadComplite ();
+		LoadComplete ();
 	}
 
 	private static void PrefsLoad()
 	{		
 		// The "null" default means nothing is stored yet; offLineDict then stays empty and
-		// LoadComplite is not raised.
+		// LoadComplete is not raised.
 		if (PlayerPrefs.GetString("AndroidSave", "null")!="null")
 		{			
 			offLineDict = Json.Deserialize(PlayerPrefs.GetString("AndroidSave")) as Dictionary<string, object>;
@@ -143,7 +143,7 @@ public static class AndroidSave
 					Debug.Log("Key: "+item.Key+" Value "+item.Value);
 				}
 			}
-			LoadComplite();
+			LoadComplete();
 		}		
 	}
 
@@ -162,7 +162,7 @@ public static class AndroidSave
 		// Synchronize then writes an empty save to PlayerPrefs. With alreadyDownloadFromCloud
 		// false, it carries no lastSave stamp.
 		offLineDict.Clear ();
-		LoadComplite();
+		LoadComplete();
 		Synchronize();
 	}
 
@@ -218,9 +218,9 @@ public static class AndroidSave
 			else
 			{
 				// An empty payload means no cloud save exists yet. onLineDict is emptied of an
-				// earlier account's data, so HendleLogIn uploads the local data.
+				// earlier account's data, so HandleLogIn uploads the local data.
 				onLineDict.Clear ();
-				HendleLogIn ();
+				HandleLogIn ();
 			}
 		}
 		else 
@@ -244,7 +244,7 @@ public static class AndroidSave
 				Debug.Log("Key: "+item.Key+" Value "+item.Value);
 			}
 		}
-		HendleLogIn ();
+		HandleLogIn ();
 	}
 
 	private static void HandleLoadCloudSaveFail()
@@ -543,7 +543,7 @@ public static class AndroidSave
 		PluginManager.DeleteGame (SaveName);
 	}
 
-	private static void LoadComplite()
+	private static void LoadComplete()
 	{
 		if (PM.CloudSave.LoadCompleteHandler != null) 
 		{
