@@ -34,7 +34,7 @@ public class Block : MonoBehaviour
 	public bool finishBlock = false;
 
 	private bool endAnimation = false;
-	private bool misssAnimation = false;
+	private bool missAnimation = false;
 
 	private Vector3 endAnimationDirection = Vector3.zero;
 	public List<GameObject> cones;
@@ -54,7 +54,7 @@ public class Block : MonoBehaviour
     /// </summary>
     public void MissingAnimation()
 	{
-		misssAnimation = true;
+		missAnimation = true;
 		myMeshRenderer.material.color = Color.red;
 		transform.localScale = new Vector3(transform.localScale.x * 10, transform.localScale.y,transform.localScale.z);
 		// Depends on BlockGenerator.instance being set, so this must not run before that
@@ -127,7 +127,7 @@ public class Block : MonoBehaviour
 		position = value;
 	}
 
-	public void SetPositonInstant(float value)
+	public void SetPositionInstant(float value)
 	{
 		transform.position = new Vector3(value, transform.position.y, transform.position.z);
 		position = value;
@@ -138,7 +138,7 @@ public class Block : MonoBehaviour
 	{
 		// Alpha bounces between 0 and 0.75 at one unit per second, so a full pulse takes about 1.5
 		// seconds.
-		if (misssAnimation)
+		if (missAnimation)
 		{
 			Color c = myMeshRenderer.material.color;
 			if (myMeshRenderer.material.color.a >= missMaxAlpha)

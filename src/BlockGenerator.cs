@@ -42,15 +42,15 @@ public class BlockGenerator : MonoBehaviour
 		{
 			redEnd -= 0.04f;
 		}
-		float mulitplier = 50;
+		float multiplier = 50;
 		if(endLine)
 		{
 			// Finish lines get a slightly denser mesh so their striped segments come out finer.
-			mulitplier += 3;
+			multiplier += 3;
 		}
 		float thickness = 0.2f;
 		// Segment count; for example an arc of 0.2 turns at multiplier 50 gives n = 11.
-		int n = (int)Mathf.Abs((end - start) * mulitplier) + 1;
+		int n = (int)Mathf.Abs((end - start) * multiplier) + 1;
 
 		float distance = Mathf.Abs(end - start);
 
@@ -63,7 +63,7 @@ public class BlockGenerator : MonoBehaviour
 		for (int i = 0; i < n; i++)
 		{
 			// Finds the first segment index past redStart; if none is found it stays 0.
-			if(redStart < i * (1.0f / mulitplier))
+			if(redStart < i * (1.0f / multiplier))
 			{
 				lowRed = i;
 				break;
@@ -72,7 +72,7 @@ public class BlockGenerator : MonoBehaviour
 
 		for (int i = 0; i < n; i++)
 		{
-			if (redEnd < i * (1.0f / mulitplier))
+			if (redEnd < i * (1.0f / multiplier))
 			{
 				highRed = i;
 				break;
@@ -118,7 +118,7 @@ public class BlockGenerator : MonoBehaviour
 		
 		// Eight triangles per segment plus two end caps; hazard segments leave their slots zero,
 		// so they collapse into degenerate triangles.
-		int[] trinagles = new int[n * 8 * 3 + 12];
+		int[] triangles = new int[n * 8 * 3 + 12];
 		for (int i = 0; i < n; i++)
 		{
 			// Finish lines alternate three solid and three transparent segments to form stripes.
@@ -154,49 +154,49 @@ public class BlockGenerator : MonoBehaviour
 			}
 			else
 			{
-				trinagles[i * 8 * 3 + 0] = i * 4;
-				trinagles[i * 8 * 3 + 1] = i * 4 + 2;
-				trinagles[i * 8 * 3 + 2] = (i + 1) * 4;
-				trinagles[i * 8 * 3 + 3] = (i + 1) * 4;
-				trinagles[i * 8 * 3 + 4] = i * 4 + 2;
-				trinagles[i * 8 * 3 + 5] = (i + 1) * 4 + 2;
+				triangles[i * 8 * 3 + 0] = i * 4;
+				triangles[i * 8 * 3 + 1] = i * 4 + 2;
+				triangles[i * 8 * 3 + 2] = (i + 1) * 4;
+				triangles[i * 8 * 3 + 3] = (i + 1) * 4;
+				triangles[i * 8 * 3 + 4] = i * 4 + 2;
+				triangles[i * 8 * 3 + 5] = (i + 1) * 4 + 2;
 
-				trinagles[i * 8 * 3 + 6] = i * 4;
-				trinagles[i * 8 * 3 + 7] = (i + 1) * 4;
-				trinagles[i * 8 * 3 + 8] = (i + 1) * 4 + 1;
-				trinagles[i * 8 * 3 + 9] = i * 4;
-				trinagles[i * 8 * 3 + 10] = (i + 1) * 4 + 1;
-				trinagles[i * 8 * 3 + 11] = i * 4 + 1;
+				triangles[i * 8 * 3 + 6] = i * 4;
+				triangles[i * 8 * 3 + 7] = (i + 1) * 4;
+				triangles[i * 8 * 3 + 8] = (i + 1) * 4 + 1;
+				triangles[i * 8 * 3 + 9] = i * 4;
+				triangles[i * 8 * 3 + 10] = (i + 1) * 4 + 1;
+				triangles[i * 8 * 3 + 11] = i * 4 + 1;
 
-				trinagles[i * 8 * 3 + 12] = i * 4 + 1;
-				trinagles[i * 8 * 3 + 13] = (i + 1) * 4 + 1;
-				trinagles[i * 8 * 3 + 14] = (i + 1) * 4 + 3;
-				trinagles[i * 8 * 3 + 15] = i * 4 + 1;
-				trinagles[i * 8 * 3 + 16] = (i + 1) * 4 + 3;
-				trinagles[i * 8 * 3 + 17] = i * 4 + 3;
+				triangles[i * 8 * 3 + 12] = i * 4 + 1;
+				triangles[i * 8 * 3 + 13] = (i + 1) * 4 + 1;
+				triangles[i * 8 * 3 + 14] = (i + 1) * 4 + 3;
+				triangles[i * 8 * 3 + 15] = i * 4 + 1;
+				triangles[i * 8 * 3 + 16] = (i + 1) * 4 + 3;
+				triangles[i * 8 * 3 + 17] = i * 4 + 3;
 
-				trinagles[i * 8 * 3 + 18] = i * 4 + 3;
-				trinagles[i * 8 * 3 + 19] = (i + 1) * 4 + 3;
-				trinagles[i * 8 * 3 + 20] = (i + 1) * 4 + 2;
-				trinagles[i * 8 * 3 + 21] = i * 4 + 3;
-				trinagles[i * 8 * 3 + 22] = (i + 1) * 4 + 2;
-				trinagles[i * 8 * 3 + 23] = i * 4 + 2;
+				triangles[i * 8 * 3 + 18] = i * 4 + 3;
+				triangles[i * 8 * 3 + 19] = (i + 1) * 4 + 3;
+				triangles[i * 8 * 3 + 20] = (i + 1) * 4 + 2;
+				triangles[i * 8 * 3 + 21] = i * 4 + 3;
+				triangles[i * 8 * 3 + 22] = (i + 1) * 4 + 2;
+				triangles[i * 8 * 3 + 23] = i * 4 + 2;
 			}
 		}
 
-		trinagles[n * 8 * 3] = 0;
-		trinagles[n * 8 * 3 + 1] = 1;
-		trinagles[n * 8 * 3 + 2] = 2;
-		trinagles[n * 8 * 3 + 3] = 1;
-		trinagles[n * 8 * 3 + 4] = 3;
-		trinagles[n * 8 * 3 + 5] = 2;
+		triangles[n * 8 * 3] = 0;
+		triangles[n * 8 * 3 + 1] = 1;
+		triangles[n * 8 * 3 + 2] = 2;
+		triangles[n * 8 * 3 + 3] = 1;
+		triangles[n * 8 * 3 + 4] = 3;
+		triangles[n * 8 * 3 + 5] = 2;
 
-		trinagles[n * 8 * 3 + 6] = n * 4 + 3;
-		trinagles[n * 8 * 3 + 7] = n * 4 + 1;
-		trinagles[n * 8 * 3 + 8] = n * 4 + 2;
-		trinagles[n * 8 * 3 + 9] = n * 4 + 2;
-		trinagles[n * 8 * 3 + 10] = n * 4 + 1;
-		trinagles[n * 8 * 3 + 11] = n * 4;
+		triangles[n * 8 * 3 + 6] = n * 4 + 3;
+		triangles[n * 8 * 3 + 7] = n * 4 + 1;
+		triangles[n * 8 * 3 + 8] = n * 4 + 2;
+		triangles[n * 8 * 3 + 9] = n * 4 + 2;
+		triangles[n * 8 * 3 + 10] = n * 4 + 1;
+		triangles[n * 8 * 3 + 11] = n * 4;
 
 		Vector2[] uvs = new Vector2[newVertices.Length];
 
@@ -240,7 +240,7 @@ public class BlockGenerator : MonoBehaviour
 		go.GetComponent<MeshFilter>().mesh = mesh;
 		mesh.vertices = newVertices;
 		mesh.uv = uvs;
-		mesh.triangles = trinagles;
+		mesh.triangles = triangles;
 		// Submesh 1 uses the second material, so the block prefab needs two materials, as
 		// Block.Update expects.
 		mesh.subMeshCount = 2;

@@ -61,11 +61,11 @@ public class GameController : MonoBehaviour {
 
     private bool gameEnabled = false;
 
-    private float timeSinceLevelEndBock = 0f;
+    private float timeSinceLevelEndBlock = 0f;
 
     private bool lostByBomb;
 
-    private float looseRotation;
+    private float lossRotation;
 
     private int nextBlocksAmount
     {
@@ -180,7 +180,7 @@ public class GameController : MonoBehaviour {
             var block = LevelExecutor.instance.GetNextBlock();
             if (block != null)
             {
-                block.SetPositonInstant(BlockGenerator.instance.depth * 200);
+                block.SetPositionInstant(BlockGenerator.instance.depth * 200);
                 nextBlocks.Add(block);
             }
         for (int i = 0; i < nextBlocks.Count; i++)
@@ -211,7 +211,7 @@ public class GameController : MonoBehaviour {
             var block = LevelExecutor.instance.GetNextBlock();
             if (block != null)
             {
-                block.SetPositonInstant(BlockGenerator.instance.depth * 200);
+                block.SetPositionInstant(BlockGenerator.instance.depth * 200);
                 block.SetPositionFast(BlockGenerator.instance.depth * currentBlockDistance);
                 currentBlock = block;
             }
@@ -236,7 +236,7 @@ public class GameController : MonoBehaviour {
         bomb.Rotate(definition.position);
         bomb.rotationSpeed = definition.rotationSpeed;
         bomb.rotationSpeedChange = definition.rotationSpeedChange;
-        bomb.SetPositonInstant(BlockGenerator.instance.depth * 100);
+        bomb.SetPositionInstant(BlockGenerator.instance.depth * 100);
         // Pickups created while blocks are queued ride along with the newest queued block and
         // become active only when the player catches that block.
         if (nextBlocks.Count > 0)
@@ -253,21 +253,21 @@ public class GameController : MonoBehaviour {
 
     public void GenerateNewCoin(CoinDefinition definition)
     {
-        var bomb = Instantiate(coinPrefab.gameObject).GetComponent<Pickup>();
-        bomb.Rotate(definition.position);
-        bomb.rotationSpeed = definition.rotationSpeed;
-        bomb.rotationSpeedChange = definition.rotationSpeedChange;
-        bomb.SetPositonInstant(BlockGenerator.instance.depth * 100);
+        var coin = Instantiate(coinPrefab.gameObject).GetComponent<Pickup>();
+        coin.Rotate(definition.position);
+        coin.rotationSpeed = definition.rotationSpeed;
+        coin.rotationSpeedChange = definition.rotationSpeedChange;
+        coin.SetPositionInstant(BlockGenerator.instance.depth * 100);
         if (nextBlocks.Count > 0)
         {
-            bomb.followBlock = nextBlocks[nextBlocks.Count - 1];
+            coin.followBlock = nextBlocks[nextBlocks.Count - 1];
         }
         else
         {
-            bomb.EnablePickup();
+            coin.EnablePickup();
         }
 
-        pickups.Add(bomb);
+        pickups.Add(coin);
     }
 
     void Update()
@@ -280,20 +280,20 @@ public class GameController : MonoBehaviour {
             {
                 pickup.RemoveDurablity(true);
             }
-            timeSinceLevelEndBock += Time.deltaTime;
+            timeSinceLevelEndBlock += Time.deltaTime;
         }
 
        
         if (gameEnabled)
         {
-            if (Input.GetMouseButtonDown(0) || timeSinceLevelEndBock > 2f )
+            if (Input.GetMouseButtonDown(0) || timeSinceLevelEndBlock > 2f )
             {
 
                 // Resetting here keeps the timer from firing again on the next frame after the
                 // finish block is caught.
                 if(currentBlock.finishBlock)
                 {
-                    timeSinceLevelEndBock = 0f;
+                    timeSinceLevelEndBlock = 0f;
                 }
 
 
@@ -317,7 +317,7 @@ public class GameController : MonoBehaviour {
 
                     // Progress is the share of blocks already caught: with 20 in total, 12 still
                     // in the level and 3 queued, the bar is 1 - 15/20 = 0.25 wide.
-                    levelProgressIndicator.localScale = new Vector3(1f - (LevelExecutor.instance.blocksRemaning + nextBlocks.Count) / (float)LevelExecutor.instance.blocksTotal, 1f, 1f);
+                    levelProgressIndicator.localScale = new Vector3(1f - (LevelExecutor.instance.blocksRemaining + nextBlocks.Count) / (float)LevelExecutor.instance.blocksTotal, 1f, 1f);
                     GenerateNewBlock();
                     // Durability ticks only on active pickups, and before newly reached ones are
                     // enabled below, so a pickup does not lose a point on the tap that releases
@@ -472,7 +472,7 @@ public class GameController : MonoBehaviour {
         currentBlock = nextBlock;
         currentBlock.SetPositionFast(BlockGenerator.instance.depth * currentBlockDistance);
         // Restores the speed saved at the moment of loss so the retried block spins as it did.
-        currentBlock.rotationSpeed = looseRotation;
+        currentBlock.rotationSpeed = lossRotation;
 
         looserScreen.SetActive(false);
         gameEnabled = true;
@@ -485,7 +485,7 @@ public class GameController : MonoBehaviour {
     IEnumerator GameLost()
     {
         gameEnabled = false;
-        looseRotation = currentBlock.rotationSpeed;
+        lossRotation = currentBlock.rotationSpeed;
         // A normal miss still stacks the missed block onto the player for the loss display; a bomb
         // loss only greys the current block.
         if(lostByBomb == false)

@@ -64,7 +64,7 @@ public class LevelExecutor : MonoBehaviour {
 
     public LevelDefinition currentLevel;
 
-    public int blocksRemaning
+    public int blocksRemaining
     {
         get
         {

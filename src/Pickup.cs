@@ -60,7 +60,7 @@ public class Pickup : MonoBehaviour {
         roatationSpeedCurrent = rotationSpeed;
 	}
 
-    IEnumerator AnimateTorwards()
+    IEnumerator AnimateTowards()
     {
         yield return new WaitForSeconds(0.5f);
         // Exact float comparison; the lerp only approaches the target, so the loop can run long
@@ -84,7 +84,7 @@ public class Pickup : MonoBehaviour {
         position = value;
     }
 
-    public void SetPositonInstant(float value)
+    public void SetPositionInstant(float value)
     {
         transform.position = new Vector3(value, transform.position.y, transform.position.z);
         position = value;
@@ -212,13 +212,13 @@ public class Pickup : MonoBehaviour {
         }
     }
 
-    public void RemoveDurablity(bool looseAll = false)
+    public void RemoveDurablity(bool loseAll = false)
     {
         durablity--;
 
-        // Set to -1 so later ticks go negative and never restart the fall; looseAll only hits
+        // Set to -1 so later ticks go negative and never restart the fall; loseAll only hits
         // pickups with durability left after this tick.
-        if (durablity == 0 || (looseAll == true && durablity > 0))
+        if (durablity == 0 || (loseAll == true && durablity > 0))
         {
             durablity = -1;
             StartCoroutine(DurablityEnd());

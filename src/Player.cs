@@ -26,7 +26,7 @@ public class Player : MonoBehaviour
         blocks.Clear();
 
         currentBlock = BlockGenerator.instance.CreateBlock(0, 1);
-        currentBlock.SetPositonInstant(0);
+        currentBlock.SetPositionInstant(0);
         currentBlock.SetColor(ObjectColor.Good);
         blocks.Add(currentBlock);
     }

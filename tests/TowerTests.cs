@@ -11,7 +11,7 @@ public class TowerTests
         var baseRing = player.currentBlock;
         var ring = BlockGenerator.instance.CreateBlock(0, 0.3f);
         ring.rotationSpeed = 0.5f;
-        ring.SetPositonInstant(24);
+        ring.SetPositionInstant(24);
 
         player.CatchNewBlock(ring, false);
         Assert.Equal(new[] { baseRing, ring }, player.blocks);
