@@ -10,7 +10,7 @@ public class GameJobTests
     }
 
     [Fact]
-    public void J1_StartShowsTheSavedLevelAndCoinsAndWaitsForStartGame()
+    public void StartShowsTheSavedLevelAndCoinsAndWaitsForStartGame()
     {
         var scene = Play.Start(points: 5, startGame: false);
         var level = LevelExecutor.instance;
@@ -34,7 +34,7 @@ public class GameJobTests
     }
 
     [Fact]
-    public void J2_ACatchStacksTheRingAndMovesTheQueueUp()
+    public void ACatchStacksTheRingAndMovesTheQueueUp()
     {
         var scene = Play.Start();
         var ring = scene.game.currentBlock;
@@ -53,7 +53,7 @@ public class GameJobTests
     }
 
     [Fact]
-    public void J3_AMissShowsTheLoserScreenWithThePrice()
+    public void AMissShowsTheLoserScreenWithThePrice()
     {
         var scene = Play.Start();
         Play.Miss();
@@ -70,7 +70,7 @@ public class GameJobTests
     }
 
     [Fact]
-    public void J4_ContinueForCoinsPaysAndHandsTheRingBack()
+    public void ContinueForCoinsPaysAndHandsTheRingBack()
     {
         var scene = Play.Start(points: 3);
         var ring = scene.game.nextBlocks[0];
@@ -88,7 +88,7 @@ public class GameJobTests
     }
 
     [Fact]
-    public void J4_ContinueForCoinsDoesNothingWithoutTheCoins()
+    public void ContinueForCoinsDoesNothingWithoutTheCoins()
     {
         var scene = Play.Start();
         Play.Miss();
@@ -98,7 +98,7 @@ public class GameJobTests
     }
 
     [Fact]
-    public void J5_ContinueForAnAdIsFreeOnceTheVideoIsWatched()
+    public void ContinueForAnAdIsFreeOnceTheVideoIsWatched()
     {
         var scene = Play.Start();
         var ring = scene.game.nextBlocks[0];
@@ -113,7 +113,7 @@ public class GameJobTests
     }
 
     [Fact]
-    public void J6_RestartBeginsTheLevelAgain()
+    public void RestartBeginsTheLevelAgain()
     {
         var scene = Play.Start();
         var coin = scene.game.pickups[0];
@@ -131,7 +131,7 @@ public class GameJobTests
     }
 
     [Fact]
-    public void J7_ResetProgressGoesBackToLevelOneWithNoCoins()
+    public void ResetProgressGoesBackToLevelOneWithNoCoins()
     {
         var scene = Play.Start(level: 3, points: 7);
         scene.Press("ResetProgress");
@@ -145,7 +145,7 @@ public class GameJobTests
     }
 
     [Fact]
-    public void J8_SoundToggles()
+    public void SoundToggles()
     {
         var scene = Play.Start();
         scene.Press("ChangeSound");
@@ -169,7 +169,7 @@ public class GameJobTests
     }
 
     [Fact]
-    public void J9_TheFinishRingEndsTheLevelAndTheNextOneStarts()
+    public void TheFinishRingEndsTheLevelAndTheNextOneStarts()
     {
         var scene = Play.Start(level: 3);
         Assert.Contains("Missing Level: 3", Play.Log.ToString());
@@ -187,7 +187,7 @@ public class GameJobTests
     }
 
     [Fact]
-    public void J10_ThreeQuickCatchesMakeACombo()
+    public void ThreeQuickCatchesMakeACombo()
     {
         var scene = Play.Start(level: 5);
         Play.Catch();
@@ -203,7 +203,7 @@ public class GameJobTests
     }
 
     [Fact]
-    public void J10_AMissEndsTheComboRedAndUnpaid()
+    public void AMissEndsTheComboRedAndUnpaid()
     {
         var scene = Play.Start(level: 5);
         Play.Catch();
@@ -215,7 +215,7 @@ public class GameJobTests
     }
 
     [Fact]
-    public void J11_ACloseOnePaysFiveCoins()
+    public void ACloseOnePaysFiveCoins()
     {
         var scene = Play.Start();
         Play.TapWhen(b => b.currentStartMod1 > 0f && b.currentStartMod1 < 0.015f);
@@ -228,7 +228,7 @@ public class GameJobTests
     }
 
     [Fact]
-    public void J12_ACaughtRingCollectsACoinAndLosesOnABomb()
+    public void ACaughtRingCollectsACoinAndLosesOnABomb()
     {
         var scene = Play.Start();
         var coin = scene.game.pickups.Single(p => p.type == PickupType.Coin);
@@ -251,7 +251,7 @@ public class GameJobTests
     }
 
     [Fact]
-    public void J13_LevelAndCoinsAreThereAtTheNextStart()
+    public void LevelAndCoinsAreThereAtTheNextStart()
     {
         var scene = Play.Start(level: 3, points: 4);
         FinishLevel(scene);
@@ -263,7 +263,7 @@ public class GameJobTests
     }
 
     [Fact]
-    public void J14_TheFpsDisplayShowsTheFrameTime()
+    public void TheFpsDisplayShowsTheFrameTime()
     {
         Play.Start();
         Host.Run(3);

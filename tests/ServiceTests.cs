@@ -8,7 +8,7 @@ using Xunit;
 public class PluginTests
 {
     [Fact]
-    public void J15_ThePluginTestScreenShowsAVideoWhenReady()
+    public void ThePluginTestScreenShowsAVideoWhenReady()
     {
         var log = new StringWriter();
         Console.SetOut(log);
@@ -29,7 +29,7 @@ public class PluginTests
     }
 
     [Fact]
-    public void J16_TheSceneHookHandsSceneEventsToTheAdSdkOnce()
+    public void TheSceneHookHandsSceneEventsToTheAdSdkOnce()
     {
         Play.Start();
         Play.Start();
@@ -98,7 +98,7 @@ public class CloudSaveTests : IClassFixture<StoredSave>
     }
 
     [Fact]
-    public void J17_OfflineValuesAreKeptInPlayerPrefsAndLoadedAtStart()
+    public void OfflineValuesAreKeptInPlayerPrefsAndLoadedAtStart()
     {
         Assert.Equal(7, stored.loadedCoins);
         Assert.True(stored.loads > 0);
@@ -126,7 +126,7 @@ public class CloudSaveTests : IClassFixture<StoredSave>
     }
 
     [Fact]
-    public void J18_SignInMergesTheCloudAndSynchronizeUploads()
+    public void SignInMergesTheCloudAndSynchronizeUploads()
     {
         AndroidSave.SetInt("coins", 3);
         SignIn("ann");
