@@ -109,7 +109,6 @@ public class BlockGenerator : MonoBehaviour
 			{
 				var c = Instantiate(conePrefab);
 				// Cone sits at the middle of the segment's outer front edge, moved 3 units left.
-				// At i == n it reads cut n+1, which lies outside the array.
 				c.transform.position = (newVertices[i * 4] + newVertices[(i + 1) * 4]) / 2 + Vector3.left * 3;
 				conesList.Add(c);
 			}

@@ -18,7 +18,7 @@ public class TowerTests
         Assert.Same(ring, player.currentBlock);
         Assert.Equal(0f, ring.rotationSpeed);
         Assert.Equal(0f, ring.position);
-        Assert.Equal(-3f, baseRing.position);
+        Assert.Equal(-BlockGenerator.instance.depth, baseRing.position);
         Assert.Equal(scene.game.GetColor(ObjectColor.Neutral), baseRing.color);
 
         Assert.Same(ring, player.BlockBack());
