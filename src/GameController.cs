@@ -615,11 +615,8 @@ public class GameController : MonoBehaviour {
     /// </summary>
     public void CloseOne(Block blockA, Block blockB)
     {
-        float closeStartSize = Mathf.Abs(blockA.currentStartMod1 - blockB.currentEndMod1);
-        float closeEndSize = Mathf.Abs(blockA.currentEndMod1 - blockB.currentStartMod1);
-        // Measured the short way round, as DisplayBlockMiss does.
-        closeStartSize = Mathf.Min(closeStartSize, 1f - closeStartSize);
-        closeEndSize = Mathf.Min(closeEndSize, 1f - closeEndSize);
+        float closeStartSize = EdgeGap(blockA.currentStartMod1, blockB.currentEndMod1);
+        float closeEndSize = EdgeGap(blockA.currentEndMod1, blockB.currentStartMod1);
 
         if (closeStartSize < 0.02f)
         {
@@ -674,15 +671,22 @@ public class GameController : MonoBehaviour {
     }
 
 
+    /// <summary>
+    /// The gap between two edges in turns, measured the short way round, so a gap across 0 is not
+    /// taken as nearly a whole turn.
+    /// </summary>
+    private float EdgeGap(float edgeA, float edgeB)
+    {
+        float gap = Mathf.Abs(edgeA - edgeB);
+        return Mathf.Min(gap, 1f - gap);
+    }
+
     public void DisplayBlockMiss(Block blockA, Block blockB)
     {
         // Gap sizes on each side of the target, used to draw a see-through segment filling the
         // smaller gap that was missed.
-        float missRightSize = Mathf.Abs(blockA.currentStartMod1 - blockB.currentEndMod1);
-        float missLeftSize = Mathf.Abs(blockA.currentEndMod1 - blockB.currentStartMod1);
-        // Measured the short way round, so a gap across 0 is not taken as nearly a whole turn.
-        missRightSize = Mathf.Min(missRightSize, 1f - missRightSize);
-        missLeftSize = Mathf.Min(missLeftSize, 1f - missLeftSize);
+        float missRightSize = EdgeGap(blockA.currentStartMod1, blockB.currentEndMod1);
+        float missLeftSize = EdgeGap(blockA.currentEndMod1, blockB.currentStartMod1);
 
         if (missRightSize > missLeftSize)
         {
